@@ -31,7 +31,7 @@ namespace print_acx.Tests
 
             string request = new Sha1Sign(0).GetRequestString(list);
 
-            Assert.StartsWith("http://203.0.113.36:8080/platform/api?", request);
+            Assert.StartsWith("http://127.0.0.1:18080/platform/api?", request);
             string[] names = request.Substring(request.IndexOf('?') + 1).Split('&').Select(p => p.Split('=')[0]).ToArray();
             Assert.Equal(new[] { "appkey", "channel_id", "deviceid", "imei", "imsi", "method", "nonce", "timestamp", "username", "sign" }, names);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO.Ports;
 using System.Net.NetworkInformation;
@@ -39,8 +40,8 @@ namespace Zalvorio.Common
             _params.Add(new RequestParam("deviceid","99D59480-04CD-4460-8929-EC27C4C19431"));
 
             // This base URL is part of the signed text. It must equal the address the request is
-            // posted to, or the signature will not match.
-            _strBaseUrl = (netStatus == 1) ? ("https://api.pay.example/platform/api"):("http://203.0.113.36:8080/platform/api");
+            // posted to, or the signature will not match. The platform_url setting replaces it.
+            _strBaseUrl = ConfigurationManager.AppSettings["platform_url"] ?? ((netStatus == 1) ? ("https://api.pay.example/platform/api"):("http://203.0.113.36:8080/platform/api"));
         }
 
         private void Sort(int reverse, ref List<RequestParam> mParams)

@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Threading;
 using System.Collections;
+using System.Configuration;
 using Zalvorio.Net;
 using Zalvorio.Common;
 using Zalvorio.utils;
@@ -339,9 +340,11 @@ namespace print_acx
                     {
                         Dictionary<string, object> dataDic = (Dictionary<string, object>)dic["data"];
                         ticket_setting_list = dataDic["ticket_setting_list"] as ArrayList;
+                        merchant_id = dataDic["merchant_id"].ToString();
 
                         if (t == null)
                         {
+                            ip = IPAddress.Parse(ConfigurationManager.AppSettings["socket_ip"] ?? PosChargeApi.Socket_Ip_Pro);
                             t = new Thread(startSocket);
                             t.Start();
                         }
