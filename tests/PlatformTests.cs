@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace print_acx.Tests
@@ -59,6 +62,26 @@ namespace print_acx.Tests
             this.platform = platform;
         }
 
+        /// <summary>What the receipt printer at 127.0.0.1:9100 receives in one connection while send runs.</summary>
+        static string Print(Action send)
+        {
+            TcpListener printer = new TcpListener(IPAddress.Loopback, 9100);
+            printer.Start();
+            try
+            {
+                send();
+                var accept = printer.AcceptTcpClientAsync();
+                Assert.True(accept.Wait(20000), "nothing was printed");
+                using (TcpClient client = accept.Result)
+                using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.Default))
+                    return reader.ReadToEnd();
+            }
+            finally
+            {
+                printer.Stop();
+            }
+        }
+
         [Fact]
         public void Login_keeps_the_merchants_ticket_settings_and_sends_heartbeats()
         {
@@ -81,6 +104,32 @@ namespace print_acx.Tests
             Assert.True(platform.WaitFor("refused: wrong username or password"), platform.Log);
             Thread.Sleep(2500);
             Assert.Equal(connected, Regex.Matches(platform.Log, "terminal connected").Count);
+        }
+
+        [Fact]
+        public void Pushed_job_is_printed_renew_times_on_each_named_printer()
+        {
+            new print_server().login("shop2", "pass2");
+
+            string received = Print(() =>
+            {
+                string job = Path.Combine(platform.JobsDir, "job.tmp");
+                File.WriteAllText(job, "[{\"print_type\":1,\"renew_times\":2,\"ready_print\":{\"\":[\"nowhere\"],\"127.0.0.1\":[\"Receipt 42\",\"Total 9.90\"]}}]");
+                Directory.CreateDirectory(Path.Combine(platform.JobsDir, "10002"));
+                File.Move(job, Path.Combine(platform.JobsDir, "10002", "job1.json"));
+            });
+
+            Assert.Equal("Receipt 42\nTotal 9.90\nReceipt 42\nTotal 9.90\n", received);
+        }
+
+        [Fact]
+        public void Cashier_report_is_printed_on_the_printer_at_ip_address()
+        {
+            string received = Print(() => new print_server().print_cashier(1, "127.0.0.1", "Main Street", null,
+                new JArray("card 12.00", "cash 3.50"), "no remark", new JObject { { "cashier", "Li" } }, "shift 1", "2026-12-18", "total 15.50"));
+
+            Assert.Equal("Main Street\n2026-12-18\n{\n  \"cashier\": \"Li\"\n}\nshift 1\ncard 12.00\ncash 3.50\nno remark\ntotal 15.50\n",
+                received.Replace("\r\n", "\n"));
         }
     }
 }

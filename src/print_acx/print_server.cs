@@ -253,6 +253,7 @@ namespace print_acx
                             JArray recData = JArray.Parse(str);
                             for (int i = 0; i < recData.Count; i++)
                             {
+                                print((int)recData[i]["print_type"], (int)recData[i]["renew_times"], recData[i]["ready_print"]);
                             }
                         }
                     }
@@ -300,6 +301,12 @@ namespace print_acx
                 if (readyItems.Key != string.Empty)
                 {
                     var items = readyItems.Value;
+                    StringBuilder lines = new StringBuilder();
+                    foreach (JToken line in items)
+                    {
+                        lines.Append((string)line).Append("\n");
+                    }
+                    api_util.SendSocketMsg(readyItems.Key, 9100, renew_times, Encoding.Default.GetBytes(lines.ToString()));
                 }
             }
         }
@@ -309,6 +316,15 @@ namespace print_acx
         /// </summary>
         public void print_cashier(int print_type, string ip_address, string back_name, JToken readyPrint, JArray work_cashier_info, JToken payment_remark, JToken cashier_info, JToken work_info, string work_date, string print_content)
         {
+            StringBuilder lines = new StringBuilder();
+            lines.Append(back_name).Append("\n").Append(work_date).Append("\n");
+            lines.Append(cashier_info).Append("\n").Append(work_info).Append("\n");
+            foreach (JToken item in work_cashier_info)
+            {
+                lines.Append(item).Append("\n");
+            }
+            lines.Append(payment_remark).Append("\n").Append(print_content).Append("\n");
+            api_util.SendSocketMsg(ip_address, 9100, 1, Encoding.Default.GetBytes(lines.ToString()));
         }
 
         public void login(string userid, string userpw)
