@@ -87,8 +87,7 @@ namespace print_acx.Tests
         {
             new print_server().login("shop1", "pass1");
 
-            Assert.Equal(1, print_server.ticket_setting_list.Count);
-            Dictionary<string, object> setting = (Dictionary<string, object>)print_server.ticket_setting_list[0];
+            Dictionary<string, object> setting = (Dictionary<string, object>)Assert.Single(print_server.ticket_setting_list);
             Assert.Equal("127.0.0.1", setting["printer_ip"]);
             Assert.Equal(1, setting["renew_times"]);
             Assert.True(platform.WaitFor("heartbeat 10001_"), platform.Log);
