@@ -124,11 +124,13 @@ namespace print_acx.Tests
         [Fact]
         public void Cashier_report_is_printed_on_the_printer_at_ip_address()
         {
-            string received = Print(() => new print_server().print_cashier(1, "127.0.0.1", "Main Street", null,
-                new JArray("card 12.00", "cash 3.50"), "no remark", new JObject { { "cashier", "Li" } }, "shift 1", "2026-12-18", "total 15.50"));
+            Func<bool> printCashier = () => new print_server().print_cashier(1, "127.0.0.1", "Main Street", null,
+                new JArray("card 12.00", "cash 3.50"), "no remark", new JObject { { "cashier", "Li" } }, "shift 1", "2026-12-18", "total 15.50");
+            string received = Print(() => Assert.True(printCashier()));
 
             Assert.Equal("Main Street\n2026-12-18\n{\n  \"cashier\": \"Li\"\n}\nshift 1\ncard 12.00\ncash 3.50\nno remark\ntotal 15.50\n",
                 received.Replace("\r\n", "\n"));
+            Assert.False(printCashier(), "no printer is listening");
         }
     }
 }

@@ -314,7 +314,7 @@ namespace print_acx
         /// <summary>
         /// 打印入口，收银员报表格式
         /// </summary>
-        public void print_cashier(int print_type, string ip_address, string back_name, JToken readyPrint, JArray work_cashier_info, JToken payment_remark, JToken cashier_info, JToken work_info, string work_date, string print_content)
+        public bool print_cashier(int print_type, string ip_address, string back_name, JToken readyPrint, JArray work_cashier_info, JToken payment_remark, JToken cashier_info, JToken work_info, string work_date, string print_content)
         {
             StringBuilder lines = new StringBuilder();
             lines.Append(back_name).Append("\n").Append(work_date).Append("\n");
@@ -324,7 +324,7 @@ namespace print_acx
                 lines.Append(item).Append("\n");
             }
             lines.Append(payment_remark).Append("\n").Append(print_content).Append("\n");
-            api_util.SendSocketMsg(ip_address, 9100, 1, Encoding.Default.GetBytes(lines.ToString()));
+            return api_util.SendSocketMsg(ip_address, 9100, 1, Encoding.Default.GetBytes(lines.ToString()));
         }
 
         public void login(string userid, string userpw)

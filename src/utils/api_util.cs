@@ -6,7 +6,7 @@ namespace Zalvorio.utils
 {
     class api_util
     {
-        public static void SendSocketMsg(string ip, Int32 port, Int32 times, byte[] data)
+        public static bool SendSocketMsg(string ip, Int32 port, Int32 times, byte[] data)
         {
             try
             {
@@ -30,19 +30,23 @@ namespace Zalvorio.utils
                 }
 
                 //声明一个Socket  
-                Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using (Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    //得到打印机的EndPoint  
+                    IPAddress serverIP = IPAddress.Parse(ip);
+                    IPEndPoint endPoint = new IPEndPoint(serverIP, port);
 
-                //得到打印机的EndPoint  
-                IPAddress serverIP = IPAddress.Parse(ip);
-                IPEndPoint endPoint = new IPEndPoint(serverIP, port);
-
-                //操作Socket  
-                clientSocket.Connect(endPoint);
-                clientSocket.Send(sendData);
-                clientSocket.Close();
+                    //操作Socket  
+                    clientSocket.Connect(endPoint);
+                    clientSocket.Send(sendData);
+                    clientSocket.Close();
+                }
+                return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ZebraPrinterHelper.WriteLog("打印指令发送失败 " + ip + ":" + port + " " + ex.Message, LogType.Print);
+                return false;
             }
         }
     }
