@@ -39,21 +39,24 @@ namespace print_acx.Tests
         }
 
         [Fact]
-        public void Zpl_label_is_spooled_byte_for_byte_on_the_default_printer_and_logged()
+        public void Zpl_label_is_spooled_byte_for_byte_on_the_named_printer_and_logged()
         {
             string spool = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(spool, "zebra"));
+            Directory.CreateDirectory(Path.Combine(spool, "office"));
             Environment.SetEnvironmentVariable("WINSPOOL_DIR", spool);
             Environment.SetEnvironmentVariable("WINSPOOL_DEFAULT", "zebra");
             string zpl = "^XA^FO50,50^A0N,40,40^FD价格 " + Guid.NewGuid() + "^FS^XZ";
 
-            Assert.StartsWith("0|", new print_server().zpl_print("zebra", zpl));
-            Assert.Equal(Encoding.Default.GetBytes(zpl), File.ReadAllBytes(Path.Combine(spool, "zebra", "doc1.prn")));
+            Assert.StartsWith("0|", new print_server().zpl_print("office", zpl));
+            Assert.Equal(Encoding.Default.GetBytes(zpl), File.ReadAllBytes(Path.Combine(spool, "office", "doc1.prn")));
+            Assert.StartsWith("0|", new print_server().zpl_print("", zpl));
+            Assert.Single(Directory.GetFiles(Path.Combine(spool, "zebra")));
             string log = Path.Combine(Path.GetDirectoryName(typeof(print_server).Assembly.Location), "Log", "Print_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
             Assert.Contains(zpl, File.ReadAllText(log));
 
             Environment.SetEnvironmentVariable("WINSPOOL_DEFAULT", null);
-            Assert.StartsWith("1|", new print_server().zpl_print("zebra", zpl));
+            Assert.StartsWith("1|", new print_server().zpl_print("", zpl));
             Assert.Single(Directory.GetFiles(Path.Combine(spool, "zebra")));
         }
     }

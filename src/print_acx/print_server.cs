@@ -130,7 +130,7 @@ namespace print_acx
             string title = string.Empty;
             bool isWriteLog = true;
             bool result = false;
-            string prnName = ZebraPrinterHelper.GetDefaultPrinter();
+            string prnName = string.IsNullOrEmpty(Convert.ToString(printerName)) ? ZebraPrinterHelper.GetDefaultPrinter() : printerName.ToString();
 
             string that_param = inParams.ToString();
 
