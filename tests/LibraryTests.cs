@@ -37,6 +37,25 @@ namespace print_acx.Tests
         }
 
         [Fact]
+        public void Request_timestamp_is_unix_seconds_whatever_the_time_zone()
+        {
+            Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                string request = new Sha1Sign(0).GetRequestString(new List<RequestParam>());
+
+                long timestamp = long.Parse(request.Split('&').Single(p => p.StartsWith("timestamp=")).Substring(10));
+                Assert.InRange(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - timestamp, 0, 5);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void Reverser_orders_by_name_descending_for_Descending()
         {
             List<RequestParam> list = new List<RequestParam> { new RequestParam("b", "1"), new RequestParam("c", "2"), new RequestParam("a", "3") };

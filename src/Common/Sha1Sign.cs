@@ -110,7 +110,7 @@ namespace Zalvorio.Common
                 tList.Add(param);
             }
 
-            TimeSpan ts = DateTime.Now - _starttime;
+            TimeSpan ts = DateTime.UtcNow - _starttime;
             // Seconds are floored, so requests within the same second share a timestamp.
             long timesamp = Convert.ToInt64(Math.Floor(ts.TotalSeconds));
             tList.Add(new RequestParam("timestamp", timesamp.ToString(CultureInfo.CurrentCulture)));
