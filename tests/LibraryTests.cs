@@ -1,10 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using com.google.zxing;
 using Xunit;
 using Zalvorio.Common;
+using Zalvorio.Net;
 using Zalvorio.utils;
 
 namespace print_acx.Tests
@@ -52,6 +58,32 @@ namespace print_acx.Tests
             {
                 Environment.SetEnvironmentVariable("TZ", null);
                 TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void Request_to_a_server_that_never_answers_gives_up_with_an_error()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            string errorFile = Path.Combine(Path.GetTempPath(), "Error_Info.txt");
+            File.Delete(errorFile);
+            Thread request = new Thread(() => PosChargeDataAccess.CurrentDataAccess.GetDataFromSyncNet(
+                "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/platform/api?method=x")) { IsBackground = true };
+            request.Start();
+            try
+            {
+                // The error is shown in a message box; close it as the user would.
+                for (int i = 0; i < 300 && Application.OpenForms.Count == 0; i++)
+                    Thread.Sleep(100);
+                Form message = Assert.Single(Application.OpenForms.Cast<Form>());
+                message.Invoke((Action)message.Close);
+                Assert.True(request.Join(5000));
+                Assert.True(File.Exists(errorFile));
+            }
+            finally
+            {
+                silent.Stop();
             }
         }
 

@@ -109,9 +109,8 @@ namespace Zalvorio.Net
                 // GetRequestStream is called.
                 _wr.ContentLength = bs.Length;
                 _wr.ContentType = "application/x-www-form-urlencoded";
-                // A value of -1 means no timeout. The call blocks the UI thread until the server
-                // replies.
-                _wr.Timeout = -1;
+                // The call blocks the UI thread until the server replies or 10 s have passed.
+                _wr.Timeout = 10 * 1000;
                 _wr.KeepAlive = false;
                 _wr.Accept = @"image/gif, image/x-xbitmap, image/jpeg, image/pjpeg, application/x-shockwave-flash, application/vnd.ms-excel, application/vnd.ms-powerpoint, application/msword, */*";
                 _wr.UserAgent = @"Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1; SV1; .NET CLR 2.0.50727)";
@@ -122,10 +121,10 @@ namespace Zalvorio.Net
                     reqStream.Close();//关闭请求流
                 }
 
+                using (HttpWebResponse respone = _wr.GetResponse() as HttpWebResponse)
                 {
                     // A non-200 status is dropped silently. No callback is raised for it, and the
                     // response is still closed below.
-                    HttpWebResponse respone = _wr.GetResponse() as HttpWebResponse;
                     if (respone.StatusCode == HttpStatusCode.OK)
                     {
                         using (Stream respStream = respone.GetResponseStream())
@@ -156,13 +155,13 @@ namespace Zalvorio.Net
                 // Both catch blocks show the error and overwrite the same log file, so only the
                 // latest failure is kept.
                 MessageBox.Show(string.Format("{0}-{1}", ex.Message, ex.StackTrace));
-                string path = "c:\\Error_Info.txt";
+                string path = Path.Combine(Path.GetTempPath(), "Error_Info.txt");
                 File.WriteAllText(path, string.Format("{0}-{1}", ex.Message, ex.StackTrace), Encoding.Default);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(string.Format("{0}-{1}", ex.Message, ex.StackTrace));
-                string path = "c:\\Error_Info.txt";
+                string path = Path.Combine(Path.GetTempPath(), "Error_Info.txt");
                 File.WriteAllText(path, string.Format("{0}-{1}", ex.Message, ex.StackTrace), Encoding.Default);
             }
             finally
