@@ -18,8 +18,7 @@ namespace Zalvorio.Common
         }
         private void Swap(ref T x, ref T y)
         {
-            T t = default(T);
-            t = x;
+            T t = x;
             x = y;
             y = t;
         }

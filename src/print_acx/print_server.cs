@@ -185,7 +185,7 @@ namespace print_acx
                     clientSocket.ReceiveTimeout = 10 * 1000;
                     clientSocket.SendTimeout = 10 * 1000;
                     Thread.Sleep(1000);
-                    clientSocket.Connect(new IPEndPoint(ip, 21580));
+                    clientSocket.Connect(new IPEndPoint(ip, PosChargeApi.Socket_Port));
                 }
                 catch (Exception)
                 {

@@ -23,8 +23,7 @@ namespace Zalvorio.utils
         {
             Writer writer = new MultiFormatWriter();
 
-            ByteMatrix bm = null;
-            bm = writer.encode(strEncodeMsg, codeFarmat, ImageWidth / (int)qrcodeSize, ImageHeight / (int)qrcodeSize);
+            ByteMatrix bm = writer.encode(strEncodeMsg, codeFarmat, ImageWidth / (int)qrcodeSize, ImageHeight / (int)qrcodeSize);
 
             return ConvertByteMartixToBitmap(bm);
         }
@@ -72,7 +71,7 @@ namespace Zalvorio.utils
             {
                 for (int j = 0; j < h; j++)
                 {
-                    int colorvalue = BitConverter.ToInt32(BitConverter.GetBytes(matrix.get_Renamed(i, j) == -1 ? (uint)0xFFFFFFFF : 0xFF000000), 0);
+                    int colorvalue = BitConverter.ToInt32(BitConverter.GetBytes(matrix.get_Renamed(i, j) == -1 ? 0xFFFFFFFF : 0xFF000000), 0);
                     img.SetPixel(i, j, Color.FromArgb(colorvalue));
                 }
             }
