@@ -112,8 +112,8 @@ namespace Zalvorio.Common
 
             TimeSpan ts = DateTime.UtcNow - _starttime;
             // Seconds are floored, so requests within the same second share a timestamp.
-            long timesamp = Convert.ToInt64(Math.Floor(ts.TotalSeconds));
-            tList.Add(new RequestParam("timestamp", timesamp.ToString(CultureInfo.CurrentCulture)));
+            long timestamp = Convert.ToInt64(Math.Floor(ts.TotalSeconds));
+            tList.Add(new RequestParam("timestamp", timestamp.ToString(CultureInfo.CurrentCulture)));
 
             string sign = GetSha1Sign(tList);
             // The sign is added after signing, so it is not part of the signed text. It is escaped

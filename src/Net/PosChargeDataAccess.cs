@@ -121,13 +121,13 @@ namespace Zalvorio.Net
                     reqStream.Close();//关闭请求流
                 }
 
-                using (HttpWebResponse respone = _wr.GetResponse() as HttpWebResponse)
+                using (HttpWebResponse response = _wr.GetResponse() as HttpWebResponse)
                 {
                     // A non-200 status is dropped silently. No callback is raised for it, and the
                     // response is still closed below.
-                    if (respone.StatusCode == HttpStatusCode.OK)
+                    if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        using (Stream respStream = respone.GetResponseStream())
+                        using (Stream respStream = response.GetResponseStream())
                         {
                             using (StreamReader stReader = new StreamReader(respStream, Encoding.UTF8))
                             {
@@ -144,7 +144,7 @@ namespace Zalvorio.Net
                         }
                     }
 
-                    respone.Close();
+                    response.Close();
                     // The request is cleared only on the success path. After an exception the
                     // field keeps the last request.
                     _wr = null;

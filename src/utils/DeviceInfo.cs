@@ -10,7 +10,7 @@ namespace Zalvorio.utils
         /// The placeholder numbers must line up with the argument order in GetDeviceInfo, not with
         /// element order.
         /// </summary>
-        private const string xmlFormater =
+        private const string xmlFormatter =
        @"<DeviceInfo>  
                 <ColorDepth>{0}</ColorDepth>  
                 <Columns>{1}</Columns>  
@@ -63,7 +63,7 @@ namespace Zalvorio.utils
 
         public string GetDeviceInfo()
         {
-            string retString = string.Format(xmlFormater, this.ColorDepth, this.Columns, this.ColumnSpacing,
+            string retString = string.Format(xmlFormatter, this.ColorDepth, this.Columns, this.ColumnSpacing,
                                              this.DpiX, this.DpiY, this.EndPage, this.MarginBottom,
                                              this.MarginLeft, this.MarginRight, this.MarginTop,
                                              this.OutputFormat, this.PageHeight, this.PageWidth, this.StartPage);

@@ -19,13 +19,13 @@ namespace Zalvorio.utils
         private const int ImageWidth = 600;
         private const int ImageHeight = 600;
 
-        public static Bitmap Encode(string strEncodeMsg, BarcodeFormat codeFarmat, QrcodeSize qrcodeSize)
+        public static Bitmap Encode(string strEncodeMsg, BarcodeFormat codeFormat, QrcodeSize qrcodeSize)
         {
             Writer writer = new MultiFormatWriter();
 
-            ByteMatrix bm = writer.encode(strEncodeMsg, codeFarmat, ImageWidth / (int)qrcodeSize, ImageHeight / (int)qrcodeSize);
+            ByteMatrix bm = writer.encode(strEncodeMsg, codeFormat, ImageWidth / (int)qrcodeSize, ImageHeight / (int)qrcodeSize);
 
-            return ConvertByteMartixToBitmap(bm);
+            return ConvertByteMatrixToBitmap(bm);
         }
         /// <summary>
         /// 解码二维码
@@ -60,9 +60,9 @@ namespace Zalvorio.utils
 
 
         /// <summary>
-        /// 将ZXING得到的的ByteMartix转换为Bitmap
+        /// 将ZXING得到的的ByteMatrix转换为Bitmap
         /// </summary>
-        private static Bitmap ConvertByteMartixToBitmap(ByteMatrix matrix)
+        private static Bitmap ConvertByteMatrixToBitmap(ByteMatrix matrix)
         {
             int w = matrix.Width;
             int h = matrix.Height;
